@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.InteropServices;
 using System.Security;
 
 namespace PRIRETIA.ACE.ADL
@@ -42,6 +43,95 @@ namespace PRIRETIA.ACE.ADL
 		public int SlaveGPUMask;
 
 		public int SlaveGPUValue;
+	}
+
+	/// <summary>
+	/// One adapter as the driver lists it; records lie one after another in a block that the
+	/// library allocates through the memory callback, so strings are fixed-size and inline.
+	/// </summary>
+	[StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi)]
+	public struct ADLAdapterInfo
+	{
+		public int AdapterIndex;
+
+		[MarshalAs(UnmanagedType.ByValTStr, SizeConst = 256)]
+		public string UDID;
+
+		public int BusNumber;
+
+		public int DriverNumber;
+
+		public int FunctionNumber;
+
+		[MarshalAs(UnmanagedType.ByValTStr, SizeConst = 256)]
+		public string AdapterName;
+
+		[MarshalAs(UnmanagedType.ByValTStr, SizeConst = 256)]
+		public string DisplayName;
+
+		public int Present;
+
+		public int Exist;
+
+		[MarshalAs(UnmanagedType.ByValTStr, SizeConst = 256)]
+		public string DriverPath;
+
+		[MarshalAs(UnmanagedType.ByValTStr, SizeConst = 256)]
+		public string DriverPathExt;
+
+		[MarshalAs(UnmanagedType.ByValTStr, SizeConst = 256)]
+		public string PNPString;
+
+		public int OSDisplayIndex;
+	}
+
+	/// <summary>
+	/// Escape packet for the driver channel; CWDDECode goes in preset and comes back holding the
+	/// driver's result. Input and output point at caller-owned buffers of the given sizes.
+	/// </summary>
+	[StructLayout(LayoutKind.Sequential)]
+	public struct ADLChannelPacket
+	{
+		public int AdapterIndex;
+
+		public int CWDDECode;
+
+		public int DeviceHandle;
+
+		public int InputSize;
+
+		public IntPtr InputData;
+
+		public int OutputSize;
+
+		public IntPtr OutputData;
+	}
+
+	/// <summary>
+	/// ADLChannelPacket that also names the adapter by bus, device and function.
+	/// </summary>
+	[StructLayout(LayoutKind.Sequential)]
+	public struct ADLChannelPacketX2
+	{
+		public int AdapterIndex;
+
+		public int iBus;
+
+		public int iDevice;
+
+		public int iFunction;
+
+		public int CWDDECode;
+
+		public int DeviceHandle;
+
+		public int InputSize;
+
+		public IntPtr InputData;
+
+		public int OutputSize;
+
+		public IntPtr OutputData;
 	}
 
 	public delegate int ADL_Adapter_ASICFamilyType_Get(int iAdapterIndex, ref int lpAsicTypes, ref int lpValids);

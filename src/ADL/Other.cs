@@ -63,6 +63,20 @@ namespace PRIRETIA.ACE.ADL
 		public int DisplayMapValue;
 	}
 
+	/// <summary>
+	/// A display mode; it is only ever carried whole, inside the map and mode records.
+	/// </summary>
+	public struct ADLMode
+	{
+	}
+
+	/// <summary>
+	/// An SLS map; it is only ever carried whole, in records and delegate parameters.
+	/// </summary>
+	public struct ADLSLSMap
+	{
+	}
+
 	public struct ADLDisplayTarget
 	{
 		public ADLDisplayID DisplayID;

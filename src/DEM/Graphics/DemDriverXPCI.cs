@@ -1923,7 +1923,7 @@ namespace PRIRETIA.ACE.DEM.Graphics
                 cmd.InAndOut = (uint)escapeID;
                 IntPtr tempNull = IntPtr.Zero;
 
-                status = Gdi32APICI.ExtEscapeX(hDC, Gdi32APICI.DISPDIAG_ESCAPE, cmdSize, ref cmd, retStructSize, tempNull);
+                status = Gdi32APICI.ExtEscapeX(hDC, Gdi32APICI.DISPDIAG_ESCAPE, cmdSize, ref cmd, retStructSize, ref tempNull);
                 DeleteHDC(hDC);
             }
             else

@@ -3,8 +3,6 @@ using System.Runtime.InteropServices;
 using System.Runtime.CompilerServices;
 
 using PRIRETIA.ACE.DEM.Graphics;
-using PRIRETIA.ACE.Foundation;
-using PRIRETIA.ACE.Foundation.Runtime;
 
 namespace PRIRETIA.ACE.DEM.Graphics
 {

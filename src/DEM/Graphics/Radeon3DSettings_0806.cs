@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.InteropServices;
-using PRIRETIA.ACE.DEM.Foundation;
 
 
 namespace PRIRETIA.ACE.DEM.Graphics
@@ -32,7 +31,7 @@ using System;
                 // marshalled size.
                 cIDriverCaps.ulSize = (uint) Marshal.SizeOf(cIDriverCaps);
 
-                result = DemCI.CIGetDriverCaps(AdapterInformation.GetDeviceName(demAdapterIndex), ref cIDriverCaps);
+                result = DemCI.CIGetDriverCaps(demAdapterIndex, AdapterInformation.GetDeviceName(demAdapterIndex), ref cIDriverCaps);
 
                 if (result == 0)
                 {
@@ -61,7 +60,7 @@ using System;
             try
             {
                 // A nonzero driver result is returned rather than thrown.
-                result = DemCI.CISetAdapterSpeed(AdapterInformation.GetDeviceName(demAdapterIndex), enable);
+                result = DemCI.CISetAdapterSpeed(demAdapterIndex, AdapterInformation.GetDeviceName(demAdapterIndex), enable);
             }
             catch (Exception Ex)
             {
