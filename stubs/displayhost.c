@@ -192,16 +192,15 @@ static int storeSpeed(int index, unsigned speed)
     return written ? 0 : -1;
 }
 
-/* The driver: answers one escape for adapter index; 0 for success, non-zero for failure. */
-static int driverEscape(int index, const void *input, int inputSize, void *output, int outputSize)
+/* The driver: answers one escape for adapter index of machine; 0 for success, non-zero for failure. */
+static int driverEscape(const Machine *machine, int index, const void *input, int inputSize, void *output, int outputSize)
 {
-    Machine machine;
     CWDDECMD cmd;
-    Adapter *adapter;
+    const Adapter *adapter;
 
-    if (readMachine(&machine) != 0 || index < 0 || index >= machine.count || input == NULL || inputSize < (int)sizeof(cmd))
+    if (index < 0 || index >= machine->count || input == NULL || inputSize < (int)sizeof(cmd))
         return -1;
-    adapter = &machine.adapters[index];
+    adapter = &machine->adapters[index];
     memcpy(&cmd, input, sizeof(cmd));
     switch (cmd.ulEscape32)
     {
@@ -232,7 +231,7 @@ static int driverEscape(int index, const void *input, int inputSize, void *outpu
         memcpy(&modeIndex, (const char *)input + sizeof(cmd), sizeof(modeIndex));
         for (i = 0; i < adapter->modeCount; i++)
         {
-            Mode *mode = &adapter->modes[i];
+            const Mode *mode = &adapter->modes[i];
             if (mode->display != (int)cmd.ulIndex || seen++ != (int)modeIndex)
                 continue;
             reply[0] = sizeof(reply);
@@ -308,7 +307,7 @@ int ExtEscape(void *hDC, int escape, int inputSize, const void *input, int outpu
 
     if (hDC == NULL || escape != DISPDIAG_ESCAPE || readMachine(&machine) != 0)
         return -1;
-    return driverEscape(findDisplay(&machine, (const char *)hDC), input, inputSize, output, outputSize);
+    return driverEscape(&machine, findDisplay(&machine, (const char *)hDC), input, inputSize, output, outputSize);
 }
 
 /* ADL */
@@ -375,6 +374,6 @@ int ADL_Send(ADLChannelPacket *packet)
     Machine machine;
     if (packet == NULL || readMachine(&machine) != 0)
         return ADL_ERR;
-    packet->CWDDECode = driverEscape(packet->AdapterIndex, packet->InputData, packet->InputSize, packet->OutputData, packet->OutputSize);
+    packet->CWDDECode = driverEscape(&machine, packet->AdapterIndex, packet->InputData, packet->InputSize, packet->OutputData, packet->OutputSize);
     return ADL_OK;
 }
