@@ -1,3 +1,4 @@
+using System.Threading;
 using Xunit;
 
 namespace PRIRETIA.ACE.DEM.Graphics.Tests
@@ -47,6 +48,29 @@ namespace PRIRETIA.ACE.DEM.Graphics.Tests
             Assert.True(adapters.GetActive(@"\\.\DISPLAY3"));
             Assert.False(adapters.GetActive(@"\\.\DISPLAY2"));
             Assert.False(adapters.GetActive(@"\\.\display3"));
+        }
+
+        [Fact]
+        public void LookupsDuringARefreshSeeTheWholeList()
+        {
+            OSAdapterInfo adapters = Machine.Refreshed(ThreeAdapters);
+            Thread refresher = new Thread(() =>
+            {
+                for (int i = 0; i < 2000; i++)
+                {
+                    adapters.RefreshAdapterInfo(false);
+                }
+            });
+            refresher.Start();
+
+            int[] associated;
+            while (refresher.IsAlive)
+            {
+                Assert.True(adapters.IsPRIRETIAAdapter(1));
+                Assert.Equal(1, adapters.GetAssociatedAdapters(1, out associated));
+                Assert.Equal(2, adapters.GetDEMAdapterIndex(@"\\.\DISPLAY3"));
+            }
+            refresher.Join();
         }
 
         [Fact]

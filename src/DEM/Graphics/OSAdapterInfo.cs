@@ -38,18 +38,17 @@ namespace PRIRETIA.ACE.DEM.Graphics
       /// <param name="refreshADL">if refreshADL is set to true ADL_Main_Control_Refresh will be called.</param>
       public void RefreshAdapterInfo(bool refreshADL)
       {
-         // The state is cleared before the driver call, so if the refresh throws, callers see zero
-         // adapters instead of stale data. These writes happen outside the lock.
-         _AdapterCountPresent = 0;
-         _OSAdapterInfoData = new List<OSAdapterInfoDataStruct>();
-         _AdapterCountTotal = 0;
          try
          {
-            // The lock serialises driver calls with the readers that take the same lock. Some
-            // readers (IsPRIRETIAAdapter, GetDeviceIDPath, GetBDF, GetAssociatedAdapters) index
-            // the lists without it.
+            // The lock serialises the refresh with the readers, which take the same lock, so a
+            // reader sees the whole old list or the whole new one.
             lock (LockDriverCall)
             {
+               // The state is cleared before the driver call, so if the refresh throws, callers
+               // see zero adapters instead of stale data.
+               _AdapterCountPresent = 0;
+               _OSAdapterInfoData = new List<OSAdapterInfoDataStruct>();
+               _AdapterCountTotal = 0;
                RefreshAdapterInfoUsingADL(refreshADL);
             }
          }
@@ -266,9 +265,12 @@ namespace PRIRETIA.ACE.DEM.Graphics
          bool isPRIRETIAAdapter = false;
          try
          {
-            if ((demAdapterIndex >= 0) && (demAdapterIndex < _AdapterCountTotal))
+            lock (LockDriverCall)
             {
-               isPRIRETIAAdapter = IsPRIRETIADevice(_OSAdapterInfoData[demAdapterIndex].PNPDeviceID);
+               if ((demAdapterIndex >= 0) && (demAdapterIndex < _AdapterCountTotal))
+               {
+                  isPRIRETIAAdapter = IsPRIRETIADevice(_OSAdapterInfoData[demAdapterIndex].PNPDeviceID);
+               }
             }
          }
          catch (Exception errorMessage)
@@ -421,9 +423,12 @@ namespace PRIRETIA.ACE.DEM.Graphics
 
          try
          {
-            if ((demAdapterIndex >= 0) && (demAdapterIndex < _AdapterCountTotal))
+            lock (LockDriverCall)
             {
-               deviceIDPath = _OSAdapterInfoData[demAdapterIndex].DeviceIDPath;
+               if ((demAdapterIndex >= 0) && (demAdapterIndex < _AdapterCountTotal))
+               {
+                  deviceIDPath = _OSAdapterInfoData[demAdapterIndex].DeviceIDPath;
+               }
             }
          }
          catch (Exception errorMessage)
@@ -445,18 +450,21 @@ namespace PRIRETIA.ACE.DEM.Graphics
 
          try
          {
-            if ((demAdapterIndex >= 0) && (demAdapterIndex < _AdapterCountTotal))
+            lock (LockDriverCall)
             {
-               deviceIDPathExt = _OSAdapterInfoData[demAdapterIndex].DeviceIDPathExt;
-               if (deviceIDPathExt != null)
+               if ((demAdapterIndex >= 0) && (demAdapterIndex < _AdapterCountTotal))
                {
-                  // Embedded NUL characters left over from fixed-size native strings are removed.
-                  // A null path becomes an empty string, so an in-range index never returns null.
-                  deviceIDPathExt = deviceIDPathExt.Replace("\0", "");
-               }
-               else
-               {
-                  deviceIDPathExt = string.Empty;
+                  deviceIDPathExt = _OSAdapterInfoData[demAdapterIndex].DeviceIDPathExt;
+                  if (deviceIDPathExt != null)
+                  {
+                     // Embedded NUL characters left over from fixed-size native strings are removed.
+                     // A null path becomes an empty string, so an in-range index never returns null.
+                     deviceIDPathExt = deviceIDPathExt.Replace("\0", "");
+                  }
+                  else
+                  {
+                     deviceIDPathExt = string.Empty;
+                  }
                }
             }
          }
@@ -480,14 +488,17 @@ namespace PRIRETIA.ACE.DEM.Graphics
          {
             // Unlike the other accessors, this method does not range-check demAdapterIndex, so an
             // invalid index throws.
-            adapterUDID = _OSAdapterInfoData[demAdapterIndex].UDID;
+            lock (LockDriverCall)
+            {
+               adapterUDID = _OSAdapterInfoData[demAdapterIndex].UDID;
+            }
          }
          catch (Exception errorMessage)
          {
             throw new Exception(errorMessage.Message);
          }
 
-         return GetBDF(_OSAdapterInfoData[demAdapterIndex].UDID);
+         return GetBDF(adapterUDID);
       }
 
       /// <summary>
@@ -508,17 +519,20 @@ namespace PRIRETIA.ACE.DEM.Graphics
 
             // The loop bound is _AdapterCountTotal, which stays equal to _PNPVideoCLSData.Count
             // after a successful refresh because both lists grow together.
-            for (int i = 0; i < _AdapterCountTotal; i++)
+            lock (LockDriverCall)
             {
-               // The UDID is compared with ordinal, case-sensitive string equality, unlike the
-               // case-insensitive match in UpdateAssociateAllAdaptersToOSAdapter.
-               if (adapterUDID == _PNPVideoCLSData[i].UDID)
+               for (int i = 0; i < _AdapterCountTotal; i++)
                {
-                  BDFData.BusNo = _PNPVideoCLSData[i].BusNo;
-                  BDFData.DriverNo = _PNPVideoCLSData[i].DriverNo;
-                  BDFData.FunctionNo = _PNPVideoCLSData[i].FunctionNo;
+                  // The UDID is compared with ordinal, case-sensitive string equality, unlike the
+                  // case-insensitive match in UpdateAssociateAllAdaptersToOSAdapter.
+                  if (adapterUDID == _PNPVideoCLSData[i].UDID)
+                  {
+                     BDFData.BusNo = _PNPVideoCLSData[i].BusNo;
+                     BDFData.DriverNo = _PNPVideoCLSData[i].DriverNo;
+                     BDFData.FunctionNo = _PNPVideoCLSData[i].FunctionNo;
 
-                  break;
+                     break;
+                  }
                }
             }
          }
@@ -556,16 +570,19 @@ namespace PRIRETIA.ACE.DEM.Graphics
 
          try
          {
-            for (int i = 0; i < _AdapterCountTotal; i++)
+            lock (LockDriverCall)
             {
-               // The first adapter matching all three parts of the location wins. Returns -1 when
-               // none match or the list is not built yet.
-               if (BDF.BusNo == _PNPVideoCLSData[i].BusNo &&
-                   BDF.DriverNo == _PNPVideoCLSData[i].DriverNo &&
-                   BDF.FunctionNo == _PNPVideoCLSData[i].FunctionNo)
+               for (int i = 0; i < _AdapterCountTotal; i++)
                {
-                  adapterIndex = i;
-                  break;
+                  // The first adapter matching all three parts of the location wins. Returns -1 when
+                  // none match or the list is not built yet.
+                  if (BDF.BusNo == _PNPVideoCLSData[i].BusNo &&
+                      BDF.DriverNo == _PNPVideoCLSData[i].DriverNo &&
+                      BDF.FunctionNo == _PNPVideoCLSData[i].FunctionNo)
+                  {
+                     adapterIndex = i;
+                     break;
+                  }
                }
             }
          }
@@ -591,14 +608,17 @@ namespace PRIRETIA.ACE.DEM.Graphics
          assoicatedAdapters = new int[0];
          try
          {
-            if ((demAdapterIndex >= 0) && (demAdapterIndex < _AdapterCountTotal))
+            lock (LockDriverCall)
             {
-               // The array is copied, so callers cannot change the stored association list. The
-               // return value equals the copied array's length, and is 0 for an out-of-range
-               // index.
-               adapterLength = _OSAdapterInfoData[demAdapterIndex].AssociatedAllAdapters.Length;
-               assoicatedAdapters = new int[adapterLength];
-               Array.Copy(_OSAdapterInfoData[demAdapterIndex].AssociatedAllAdapters, assoicatedAdapters, adapterLength);
+               if ((demAdapterIndex >= 0) && (demAdapterIndex < _AdapterCountTotal))
+               {
+                  // The array is copied, so callers cannot change the stored association list. The
+                  // return value equals the copied array's length, and is 0 for an out-of-range
+                  // index.
+                  adapterLength = _OSAdapterInfoData[demAdapterIndex].AssociatedAllAdapters.Length;
+                  assoicatedAdapters = new int[adapterLength];
+                  Array.Copy(_OSAdapterInfoData[demAdapterIndex].AssociatedAllAdapters, assoicatedAdapters, adapterLength);
+               }
             }
          }
          catch (Exception errorMessage)
