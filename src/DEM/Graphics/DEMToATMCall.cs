@@ -283,7 +283,10 @@ namespace PRIRETIA.ACE.DEM.Graphics
                         lock (this.LockDriverCall)
                         {
                             Marshal.StructureToPtr(inputObj, this.inputBuffer, false);
-                            Marshal.StructureToPtr(outputObj, this.outputBuffer, false);
+                            if (outputObj != null)
+                            {
+                                Marshal.StructureToPtr(outputObj, this.outputBuffer, false);
+                            }
                             if (useBDF == true)
                             {
                                 // A negative bus number sets returnValue to -1 without calling the
@@ -299,7 +302,10 @@ namespace PRIRETIA.ACE.DEM.Graphics
                                     Marshal.StructureToPtr(BDF, extParameters.pAdapterLocation, true);
                                     returnValue = this.PriretiaDMMInterface.PriretiaDMM_ExtEscapeExX(displayName, inSizelocal, this.inputBuffer, outSizelocal, this.outputBuffer, ref extParameters);
 
-                                    outputObj = Marshal.PtrToStructure(this.outputBuffer, outputObj.GetType());
+                                    if (outputObj != null)
+                                    {
+                                        outputObj = Marshal.PtrToStructure(this.outputBuffer, outputObj.GetType());
+                                    }
                                 }
                                 else
                                 {
@@ -310,7 +316,10 @@ namespace PRIRETIA.ACE.DEM.Graphics
                             {
                                 returnValue = this.PriretiaDMMInterface.PriretiaDMM_ExtEscapeX(displayName, inSizelocal, this.inputBuffer, outSizelocal, this.outputBuffer);
 
-                                outputObj = Marshal.PtrToStructure(this.outputBuffer, outputObj.GetType());
+                                if (outputObj != null)
+                                {
+                                    outputObj = Marshal.PtrToStructure(this.outputBuffer, outputObj.GetType());
+                                }
                             }
                         }
                     }
@@ -353,8 +362,7 @@ namespace PRIRETIA.ACE.DEM.Graphics
             int outSizelocal = outSize;
             try
             {
-                // Exceptions are swallowed here, and returnValue then keeps the value the caller
-                // passed in.
+                // An exception here gives -1, as in DoOneDriverCall.
                 lock (this.LockDriverCall)
                 {
                     object structObj = new object();
@@ -372,6 +380,7 @@ namespace PRIRETIA.ACE.DEM.Graphics
             }
             catch
             {
+                returnValue = -1;
             }
             return outputObj;
         }

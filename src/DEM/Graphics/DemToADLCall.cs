@@ -164,7 +164,8 @@ namespace PRIRETIA.ACE.DEM.Graphics
                             // Marshalling into the shared buffers is what makes the lock
                             // necessary. Concurrent calls would overwrite each other's data.
                             Marshal.StructureToPtr(inputObj, inputBuffer, false);
-                            Marshal.StructureToPtr(outputObj, outputBuffer, false);
+                            if (outputObj != null)
+                                Marshal.StructureToPtr(outputObj, outputBuffer, false);
 
                             if (useBDF)
                             {
@@ -202,8 +203,10 @@ namespace PRIRETIA.ACE.DEM.Graphics
                                 returnValue = input.CWDDECode;
                             }
 
-                            // The output is read back from the buffer even when its size was 0.
-                            outputObj = Marshal.PtrToStructure(outputBuffer, outputObj.GetType());
+                            // The output is read back from the buffer even when its size was 0;
+                            // a null output stays null.
+                            if (outputObj != null)
+                                outputObj = Marshal.PtrToStructure(outputBuffer, outputObj.GetType());
                         }
                     }
                     catch (Exception e)
@@ -261,6 +264,7 @@ namespace PRIRETIA.ACE.DEM.Graphics
             catch (Exception e)
             {
                 System.Console.WriteLine(e.Message); 
+                returnValue = -1;
             }
 
             return outputObj;
