@@ -530,6 +530,7 @@ namespace PRIRETIA.ACE.DEM.Graphics
                             tempRegData = cmd.InAndOut;
 
                             status = Gdi32APICI.ExtEscapeX(hDC, Gdi32APICI.DISPDIAG_ESCAPE, cmdSize, ref cmd, dataSize, ref tempRegData);
+                            Marshal.FreeCoTaskMem(cmd.InAndOut.pValueName);
 
                             if (status == 0)
                             {
@@ -601,8 +602,8 @@ namespace PRIRETIA.ACE.DEM.Graphics
                                                        int registryKeyType, byte[] registryValue, int binaryLength)
         {
             int status;
-            // The device context is created before the lock and size checks. When the checks fail,
-            // this path never reaches DeleteHDC.
+            // The device context is created before the lock and size checks, so a refused size
+            // releases it too.
             IntPtr hDC = CreateHDC(displayName);
             try
             {
@@ -627,7 +628,10 @@ namespace PRIRETIA.ACE.DEM.Graphics
                             cmd.cmd.ulEscape32 = (uint)Gdi32APICI.ATIPRIV_ESC.ATIPRIVESC_SETREG;
 
                             cmd.InAndOut.pValueName = this._registryNameGlobal;
-                            cmd.InAndOut.pValueName = Marshal.StringToCoTaskMemAnsi(registryKey);
+                            // The escape writes its reply over the block, so the name's copy is
+                            // kept here to be freed after it.
+                            IntPtr valueName = Marshal.StringToCoTaskMemAnsi(registryKey);
+                            cmd.InAndOut.pValueName = valueName;
 
                             cmd.InAndOut.pData = buffer;
                             cmd.InAndOut.ulSize = (uint)dataSize;
@@ -641,6 +645,7 @@ namespace PRIRETIA.ACE.DEM.Graphics
                             // The request block inside the command also serves as the output
                             // buffer.
                             status = Gdi32APICI.ExtEscapeX(hDC, Gdi32APICI.DISPDIAG_ESCAPE, cmdSize, ref cmd, dataSize, ref cmd.InAndOut);
+                            Marshal.FreeCoTaskMem(valueName);
                             DeleteHDC(hDC);
                         }
                         else
@@ -650,6 +655,7 @@ namespace PRIRETIA.ACE.DEM.Graphics
                     }
                     else
                     {
+                        DeleteHDC(hDC);
                         status = (int)Win32Constants.Win32ER.ERROR_NOT_READY;
                     }
 
@@ -2286,6 +2292,7 @@ namespace PRIRETIA.ACE.DEM.Graphics
                                     //Just don't shout these messages in release mode.
                                 }
                             }
+                            Marshal.FreeCoTaskMem(cmd.InAndOut.pValueName);
                             DeleteHDC(hDC);
                         }
                         else
