@@ -267,9 +267,7 @@ namespace PRIRETIA.ACE.DEM.Graphics
                 cwddepmPowerSourceInput.cmd.ulEscape32 =
                     (uint) Gdi32APIPM.CWDDEPM_PMCALL.cwddepmGetBatteryLevel;
 
-                // Here the inner ulSize is set to the size of the whole packet, not to the size of
-                // InAndOut as in the other methods.
-                cwddepmPowerSourceInput.InAndOut.ulSize = (uint) inDataBufferSize;
+                cwddepmPowerSourceInput.InAndOut.ulSize = (uint)Marshal.SizeOf(cwddepmPowerSourceInput.InAndOut);
                 // Battery level is always queried for the battery power source, whatever the
                 // caller's current source.
                 cwddepmPowerSourceInput.InAndOut.ulPowerSource = (uint)
@@ -312,9 +310,8 @@ namespace PRIRETIA.ACE.DEM.Graphics
                 cwddepmSetBatteryLevelInput.InAndOut = new Gdi32APIPM.CWDDEPM_SETBATTERYLEVEL();
                 cwddepmSetBatteryLevelInput.InAndOut = setbatteryLevel;
                 inDataBufferSize = Marshal.SizeOf(cwddepmSetBatteryLevelInput);
-                // An output size is passed while the output argument is only a zeroed pointer
-                // placeholder.
-                outDataBufferSize = Marshal.SizeOf(setbatteryLevel);
+                // Set calls expect no output data; outputDataPtr is only a placeholder.
+                outDataBufferSize = 0;
 
                 // Send ATID_PerformanceControl_SetBatteryLevel Escape call down to the driver
                 cwddepmSetBatteryLevelInput.cmd.ulSize = (uint) inDataBufferSize;
@@ -1173,9 +1170,9 @@ namespace PRIRETIA.ACE.DEM.Graphics
                 thermalControllerInput.cmd = new Gdi32APIPM.CWDDECMD();
                 thermalControllerInput.InAndOut = new Gdi32APIPM.CWDDEPM_THERMALCONTROLLER();
                 // Thermal controller 0 is always used; other controllers cannot be reached through
-                // this method. The inner ulSize is not set here, unlike in the reset and
-                // temperature calls.
+                // this method.
                 thermalControllerInput.InAndOut.ulThermalControllerIndex = 0;
+                thermalControllerInput.InAndOut.ulSize = (uint)Marshal.SizeOf(thermalControllerInput.InAndOut);
                 inDataBufferSize = Marshal.SizeOf(thermalControllerInput);
                 thermalControllerInput.cmd.ulSize = (uint) inDataBufferSize;
                 thermalControllerInput.cmd.ulEscape32 =

@@ -261,6 +261,7 @@ namespace PRIRETIA.ACE.DEM.Graphics
         /// buffer from header through output.
         /// </summary>
         internal UInt32 PrivateDriverDataSize;
+        internal UInt32 hContext;
     }
 
     internal enum D3DKMT_ESCAPETYPE
@@ -272,11 +273,16 @@ namespace PRIRETIA.ACE.DEM.Graphics
     };
 
     // OpenAdapterFromHdc
+    [StructLayout(LayoutKind.Sequential, Pack = 4)]
     internal struct D3DKMT_OPENADAPTERFROMHDC
     {
         internal IntPtr hDc;
         internal UInt32 hAdapter;
-        internal UInt32 AdapterOrdinal;
+        /// <summary>
+        /// The adapter's locally unique identifier: eight bytes on a four-byte boundary, hence
+        /// Pack = 4.
+        /// </summary>
+        internal UInt64 AdapterOrdinal;
         internal UInt32 VidPnSourceId;
     }
 }
