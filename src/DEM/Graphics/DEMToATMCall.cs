@@ -92,73 +92,73 @@ namespace PRIRETIA.ACE.DEM.Graphics
         /// Wrapper for  ulInSize set to -1 and  ulOutSize is set to -1 and BDF structure is missing.
         /// </summary>
         /// <param name="displayName"></param>
-        /// <param name="eSCAPEId"></param>
+        /// <param name="escapeID"></param>
         /// <param name="inputObj"></param>
         /// <param name="outputObj"></param>
         /// <param name="returnValue"></param>
         /// <returns></returns>
-        internal object DoOneDriverCall(string displayName, uint eSCAPEId, object inputObj, object outputObj, ref int returnValue)
+        internal object DoOneDriverCall(string displayName, uint escapeID, object inputObj, object outputObj, ref int returnValue)
         {
             // -1 sizes mean "use the marshaled size". The default BDF with useBDF false sends the
             // plain escape.
-            return DoOneDriverCall(displayName, eSCAPEId, -1, -1, inputObj, outputObj, ref returnValue, default(BDFDataStruct), false);
+            return DoOneDriverCall(displayName, escapeID, -1, -1, inputObj, outputObj, ref returnValue, default(BDFDataStruct), false);
         }
 
         /// <summary>
         /// Wrapper for  ulInSize set to -1 and  ulOutSize is set to -1 .
         /// </summary>
         /// <param name="displayName"></param>
-        /// <param name="eSCAPEId"></param>
+        /// <param name="escapeID"></param>
         /// <param name="inputObj"></param>
         /// <param name="outputObj"></param>
         /// <param name="returnValue"></param>
         /// <param name="BDF"></param>
         /// <returns></returns>
-        internal object DoOneDriverCall(string displayName, uint eSCAPEId, object inputObj, object outputObj, ref int returnValue, BDFDataStruct BDF)
+        internal object DoOneDriverCall(string displayName, uint escapeID, object inputObj, object outputObj, ref int returnValue, BDFDataStruct BDF)
         {
             // Passing a BDF always selects the adapter-location escape.
-            return DoOneDriverCall(displayName, eSCAPEId, -1, -1, inputObj, outputObj, ref returnValue, BDF, true);
+            return DoOneDriverCall(displayName, escapeID, -1, -1, inputObj, outputObj, ref returnValue, BDF, true);
         }
 
         /// <summary>
         /// Wrapper for  ulInSize set to -1 and  ulOutSize is set to -1 .
         /// </summary>
         /// <param name="displayName"></param>
-        /// <param name="eSCAPEId"></param>
+        /// <param name="escapeID"></param>
         /// <param name="inputObj"></param>
         /// <param name="outputObj"></param>
         /// <param name="returnValue"></param>
         /// <param name="BDF"></param>
         /// <param name="useBDF"></param>
         /// <returns></returns>
-        internal object DoOneDriverCall(string displayName, uint eSCAPEId, object inputObj, object outputObj, ref int returnValue, BDFDataStruct BDF, bool useBDF)
+        internal object DoOneDriverCall(string displayName, uint escapeID, object inputObj, object outputObj, ref int returnValue, BDFDataStruct BDF, bool useBDF)
         {
             // useBDF decides the path; a negative BusNo with useBDF true returns -1.
-            return DoOneDriverCall(displayName, eSCAPEId, -1, -1, inputObj, outputObj, ref returnValue, BDF, useBDF);
+            return DoOneDriverCall(displayName, escapeID, -1, -1, inputObj, outputObj, ref returnValue, BDF, useBDF);
         }
 
         /// <summary>
-        /// Wrapoper for  BDFDataStruct BDF is missing.
+        /// Wrapper for  BDFDataStruct BDF is missing.
         /// </summary>
         /// <param name="displayName"></param>
-        /// <param name="eSCAPEId"></param>
+        /// <param name="escapeID"></param>
         /// <param name="inSize"></param>
         /// <param name="outSize"></param>
         /// <param name="inputObj"></param>
         /// <param name="outputObj"></param>
         /// <param name="returnValue"></param>
         /// <returns></returns>
-        internal object DoOneDriverCall(string displayName, uint eSCAPEId, int inSize, int outSize, object inputObj, object outputObj, ref int returnValue)
+        internal object DoOneDriverCall(string displayName, uint escapeID, int inSize, int outSize, object inputObj, object outputObj, ref int returnValue)
         {
             // Explicit sizes, plain escape without an adapter location.
-            return DoOneDriverCall(displayName, eSCAPEId, inSize, outSize, inputObj, outputObj, ref returnValue, default(BDFDataStruct), false);
+            return DoOneDriverCall(displayName, escapeID, inSize, outSize, inputObj, outputObj, ref returnValue, default(BDFDataStruct), false);
         }
 
         /// <summary>
         /// Wrapper for useBDF == true.
         /// </summary>
         /// <param name="displayName"></param>
-        /// <param name="eSCAPEId"></param>
+        /// <param name="escapeID"></param>
         /// <param name="inSize"></param>
         /// <param name="outSize"></param>
         /// <param name="inputObj"></param>
@@ -166,17 +166,17 @@ namespace PRIRETIA.ACE.DEM.Graphics
         /// <param name="returnValue"></param>
         /// <param name="BDF"></param>
         /// <returns></returns>
-        internal object DoOneDriverCall(string displayName, uint eSCAPEId, int inSize, int outSize, object inputObj, object outputObj, ref int returnValue, BDFDataStruct BDF)
+        internal object DoOneDriverCall(string displayName, uint escapeID, int inSize, int outSize, object inputObj, object outputObj, ref int returnValue, BDFDataStruct BDF)
         {
             // Explicit sizes with the adapter-location escape.
-            return DoOneDriverCall(displayName, eSCAPEId, inSize, outSize, inputObj, outputObj, ref returnValue, BDF, true);
+            return DoOneDriverCall(displayName, escapeID, inSize, outSize, inputObj, outputObj, ref returnValue, BDF, true);
         }
 
         /// <summary>
         /// This method used to do Driver call.
         /// </summary>
         /// <param name="displayName"></param>
-        /// <param name="eSCAPEId"></param>
+        /// <param name="escapeID"></param>
         /// <param name="inSize"></param>
         /// <param name="outSize"></param>
         /// <param name="inputObj"></param>
@@ -185,11 +185,11 @@ namespace PRIRETIA.ACE.DEM.Graphics
         /// <param name="BDF"></param>
         /// <param name="useBDF"></param>
         /// <returns></returns>
-        internal object DoOneDriverCall(string displayName, uint eSCAPEId, int inSize, int outSize, object inputObj, object outputObj, ref int returnValue, BDFDataStruct BDF, bool useBDF)
+        internal object DoOneDriverCall(string displayName, uint escapeID, int inSize, int outSize, object inputObj, object outputObj, ref int returnValue, BDFDataStruct BDF, bool useBDF)
         {
             // Tracing runs outside the lock, before sizes and header fields are filled in.
             if (DemTracing.Enabled == true)
-                DemTracing.TraceCall(displayName, eSCAPEId, inSize, outSize, inputObj, BDF, useBDF);
+                DemTracing.TraceCall(displayName, escapeID, inSize, outSize, inputObj, BDF, useBDF);
 
             int inSizelocal = inSize;
             int outSizelocal = outSize;
@@ -216,7 +216,7 @@ namespace PRIRETIA.ACE.DEM.Graphics
                         Type inputObjTypeCwddecmd = inputObj.GetType();
 
                         // The input is either the command struct itself or a wrapper whose cmd
-                        // field holds it. The branch at 224 must make the same choice.
+                        // field holds it. The write-back below must make the same choice.
                         if (inputObjTypeCwddecmd.FullName.EndsWith("CWDDECMD"))
                         {
                             structObj = inputObj;
@@ -236,7 +236,7 @@ namespace PRIRETIA.ACE.DEM.Graphics
                         if (structType != null)
                         {
                             structObj = SetOneFieldUsingInvokeMember(structObj, structType, "ulSize", (uint)inSizelocal);
-                            structObj = SetOneFieldUsingInvokeMember(structObj, structType, "ulEscape32", eSCAPEId);
+                            structObj = SetOneFieldUsingInvokeMember(structObj, structType, "ulEscape32", escapeID);
                         }
                         
                         if (inputObjTypeCwddecmd.FullName.EndsWith("CWDDECMD"))
@@ -347,28 +347,25 @@ namespace PRIRETIA.ACE.DEM.Graphics
         /// This method used to do Driver call.
         /// </summary>
         /// <param name="displayName"></param>
-        /// <param name="eSCAPEId"></param>
+        /// <param name="escapeID"></param>
         /// <param name="inSize"></param>
         /// <param name="outSize"></param>
         /// <param name="inputObj"></param>
         /// <param name="outputObj"></param>
         /// <param name="returnValue"></param>
         /// <returns></returns>
-        internal object DoOneDriverCallVA(string displayName, uint eSCAPEId, int inSize, int outSize, object inputObj, object outputObj, ref int returnValue)
+        internal object DoOneDriverCallVA(string displayName, uint escapeID, int inSize, int outSize, object inputObj, object outputObj, ref int returnValue)
         {
             // Sizes are passed to the driver exactly as given. No ulSize or escape code is written
             // into the structs.
-            int inSizelocal = inSize;
-            int outSizelocal = outSize;
             try
             {
                 // An exception here gives -1, as in DoOneDriverCall.
                 lock (this.LockDriverCall)
                 {
-                    object structObj = new object();
                     Marshal.StructureToPtr(inputObj, this.inputBuffer, false);
                     Marshal.StructureToPtr(outputObj, this.outputBuffer, false);
-                    returnValue = this.PriretiaDMMInterface.PriretiaDMM_ExtEscapeX(displayName, inSizelocal, this.inputBuffer, outSizelocal, this.outputBuffer);
+                    returnValue = this.PriretiaDMMInterface.PriretiaDMM_ExtEscapeX(displayName, inSize, this.inputBuffer, outSize, this.outputBuffer);
 
                     // The reply is read back only when a positive output size was given; otherwise
                     // outputObj is returned as passed.
@@ -423,9 +420,7 @@ namespace PRIRETIA.ACE.DEM.Graphics
         {
             // Unlike the setter, a failure here throws. Inside DoOneDriverCall it ends up as
             // returnValue -1.
-            object outObj = objType.InvokeMember(fieldName, BindingFlags.GetField | BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly | BindingFlags.NonPublic, null, obj, null);
-
-            return outObj;
+            return objType.InvokeMember(fieldName, BindingFlags.GetField | BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly | BindingFlags.NonPublic, null, obj, null);
         }
     }
 }

@@ -48,43 +48,43 @@ namespace PRIRETIA.ACE.DEM.Graphics
         /// Sizes of -1 mean the size is computed from the marshalled structure. No bus, device or
         /// function data is used.
         /// </summary>
-        internal object DoOneDriverCall(int adapterIndex, string displayName, uint eSCAPEId, object inputObj, object outputObj, ref int returnValue)
+        internal object DoOneDriverCall(int adapterIndex, string displayName, uint escapeID, object inputObj, object outputObj, ref int returnValue)
         {
-            return DoOneDriverCall(adapterIndex, displayName, eSCAPEId, -1, -1, inputObj, outputObj, ref returnValue, new BDFDataStruct(), false);
+            return DoOneDriverCall(adapterIndex, displayName, escapeID, -1, -1, inputObj, outputObj, ref returnValue, new BDFDataStruct(), false);
         }
 
         /// <summary>
         /// Passing a bus, device and function structure without a flag turns that routing on.
         /// </summary>
-        internal object DoOneDriverCall(int adapterIndex, string displayName, uint eSCAPEId, object inputObj, object outputObj, ref int returnValue, BDFDataStruct BDF)
+        internal object DoOneDriverCall(int adapterIndex, string displayName, uint escapeID, object inputObj, object outputObj, ref int returnValue, BDFDataStruct BDF)
         {
-            return DoOneDriverCall(adapterIndex, displayName, eSCAPEId, -1, -1, inputObj, outputObj, ref returnValue, BDF, true);
+            return DoOneDriverCall(adapterIndex, displayName, escapeID, -1, -1, inputObj, outputObj, ref returnValue, BDF, true);
         }
 
-        internal object DoOneDriverCall(int adapterIndex, string displayName, uint eSCAPEId, object inputObj, object outputObj, ref int returnValue, BDFDataStruct BDF, bool useBDF)
+        internal object DoOneDriverCall(int adapterIndex, string displayName, uint escapeID, object inputObj, object outputObj, ref int returnValue, BDFDataStruct BDF, bool useBDF)
         {
-            return DoOneDriverCall(adapterIndex, displayName, eSCAPEId, -1, -1, inputObj, outputObj, ref returnValue, BDF, useBDF);
+            return DoOneDriverCall(adapterIndex, displayName, escapeID, -1, -1, inputObj, outputObj, ref returnValue, BDF, useBDF);
         }
 
-        internal object DoOneDriverCall(int adapterIndex, string displayName, uint eSCAPEId, int inSize, int outSize, object inputObj, object outputObj, ref int returnValue)
+        internal object DoOneDriverCall(int adapterIndex, string displayName, uint escapeID, int inSize, int outSize, object inputObj, object outputObj, ref int returnValue)
         {
-            return DoOneDriverCall(adapterIndex, displayName, eSCAPEId, inSize, outSize, inputObj, outputObj, ref returnValue, new BDFDataStruct(), false);
+            return DoOneDriverCall(adapterIndex, displayName, escapeID, inSize, outSize, inputObj, outputObj, ref returnValue, new BDFDataStruct(), false);
         }
 
-        internal object DoOneDriverCall(int adapterIndex, string displayName, uint eSCAPEId, int inSize, int outSize, object inputObj, object outputObj, ref int returnValue, BDFDataStruct BDF)
+        internal object DoOneDriverCall(int adapterIndex, string displayName, uint escapeID, int inSize, int outSize, object inputObj, object outputObj, ref int returnValue, BDFDataStruct BDF)
         {
-            return DoOneDriverCall(adapterIndex, displayName, eSCAPEId, inSize, outSize, inputObj, outputObj, ref returnValue, BDF, true);
+            return DoOneDriverCall(adapterIndex, displayName, escapeID, inSize, outSize, inputObj, outputObj, ref returnValue, BDF, true);
         }
 
         /// <summary>
         /// The input object must either be a header structure itself or have a field named cmd that
         /// holds one.
         /// </summary>
-        internal object DoOneDriverCall(int adapterIndex, string displayName, uint eSCAPEId, int inSize, int outSize, object inputObj, object outputObj, ref int returnValue, BDFDataStruct BDF, bool useBDF)
+        internal object DoOneDriverCall(int adapterIndex, string displayName, uint escapeID, int inSize, int outSize, object inputObj, object outputObj, ref int returnValue, BDFDataStruct BDF, bool useBDF)
         {
             if (DemTracing.Enabled)
             {
-                DemTracing.TraceCall(displayName, eSCAPEId, inSize, outSize, inputObj, BDF, useBDF);
+                DemTracing.TraceCall(displayName, escapeID, inSize, outSize, inputObj, BDF, useBDF);
             }
 
             lock (LockDriverCall)
@@ -121,16 +121,16 @@ namespace PRIRETIA.ACE.DEM.Graphics
                         else
                             cwddeCmd = ReadOneFieldUsingInvokeMember(inputObj, inputClassType, "cmd");
 
-                        Type cwdddeClassType = cwddeCmd.GetType();
+                        Type cwddeClassType = cwddeCmd.GetType();
                         //if not provided, compute manually
                         realInSize = (inSize > 0 ? inSize : Marshal.SizeOf(inputObj));
 
-                        if (cwdddeClassType != null)
+                        if (cwddeClassType != null)
                         {
                             // The header's ulSize and escape code are overwritten here, so any
                             // values the caller set in them are ignored.
-                            cwddeCmd = SetOneFieldUsingInvokeMember(cwddeCmd, cwdddeClassType, "ulSize", (UInt32)realInSize);
-                            cwddeCmd = SetOneFieldUsingInvokeMember(cwddeCmd, cwdddeClassType, "ulEscape32", eSCAPEId);
+                            cwddeCmd = SetOneFieldUsingInvokeMember(cwddeCmd, cwddeClassType, "ulSize", (UInt32)realInSize);
+                            cwddeCmd = SetOneFieldUsingInvokeMember(cwddeCmd, cwddeClassType, "ulEscape32", escapeID);
                         }
 
                         // The updated header copy must be written back into the input, or the
@@ -231,11 +231,8 @@ namespace PRIRETIA.ACE.DEM.Graphics
         /// Sends a prepared VA packet as it is. The sizes are not computed and no header fields are
         /// written, so the caller must supply correct sizes.
         /// </summary>
-        internal object DoOneDriverCallVA(int adapterIndex, string displayName, uint eSCAPEId, int inSize, int outSize, object inputObj, object outputObj, ref int returnValue)
+        internal object DoOneDriverCallVA(int adapterIndex, string displayName, uint escapeID, int inSize, int outSize, object inputObj, object outputObj, ref int returnValue)
         {
-            int realInSize = inSize;
-            int realOutSize = outSize;
-
             try
             {
                 lock (LockDriverCall)
@@ -247,9 +244,9 @@ namespace PRIRETIA.ACE.DEM.Graphics
                     input.AdapterIndex = adapterIndex;
                     input.CWDDECode = 1;
                     input.DeviceHandle = 0;
-                    input.InputSize = realInSize;
+                    input.InputSize = inSize;
                     input.InputData = inputBuffer;
-                    input.OutputSize = realOutSize;
+                    input.OutputSize = outSize;
                     input.OutputData = outputBuffer;
 
                     ADL.ADL_Send(ref input);
@@ -294,8 +291,7 @@ namespace PRIRETIA.ACE.DEM.Graphics
         /// </summary>
         internal object ReadOneFieldUsingInvokeMember(object obj, Type objType, String fieldName)
         {
-            object myfieldValue = objType.InvokeMember(fieldName, BindingFlags.GetField | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly, null, obj, null);
-            return myfieldValue;
+            return objType.InvokeMember(fieldName, BindingFlags.GetField | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly, null, obj, null);
         }
     }
 }
