@@ -207,7 +207,7 @@ namespace PRIRETIA.ACE.DEM.Graphics
             // With an empty input string, a 256-byte read buffer is used. Otherwise the buffer is
             // as long as the incoming string, so the caller's string length sets the largest value
             // that can be read. For example, "abc" allows only 3 bytes.
-            int binaryLength = (registryValue.Length == 0) ? (int)256 : registryValue.Length;
+            int binaryLength = (registryValue.Length == 0) ? 256 : registryValue.Length;
 
             byte[] tempBuffer = new byte[binaryLength];
             // The value is read as REG_BINARY even though it is a string, and the raw bytes are
@@ -388,15 +388,15 @@ namespace PRIRETIA.ACE.DEM.Graphics
             // This doubles the length, so a string of n characters yields 2n characters, with each
             // original character followed by '\0'. Characters above 0xFF are kept as is here and
             // are reduced by the later ANSI conversion.
-            int strByteSize = registryValue.Length * 2; //2 becuseof WCHAR/Unicode
+            int strByteSize = registryValue.Length * 2; //2 because of WCHAR/Unicode
             char[] tempByteString = new char[strByteSize];
-            int loop2 = 0;
-            for (int loop1 = 0; loop1 < strByteSize / 2; loop1++)
+            int byteIndex = 0;
+            for (int charIndex = 0; charIndex < strByteSize / 2; charIndex++)
             {
-                tempByteString[loop2] = registryValue[loop1];
-                loop2++;
-                tempByteString[loop2] = '\0'; //WCHAR
-                loop2++;
+                tempByteString[byteIndex] = registryValue[charIndex];
+                byteIndex++;
+                tempByteString[byteIndex] = '\0'; //WCHAR
+                byteIndex++;
             }
             registryValue = new string(tempByteString);
         }
@@ -689,12 +689,12 @@ namespace PRIRETIA.ACE.DEM.Graphics
                 int cmdSize = Marshal.SizeOf(cmd);
                 // The payload size is both sent in the payload and used as the output size,
                 // because the payload also receives the reply.
-                int fucntionSize = Marshal.SizeOf(cmd.InAndOut);
+                int functionSize = Marshal.SizeOf(cmd.InAndOut);
 
                 cmd.cmd.ulSize = (uint)cmdSize;
                 cmd.cmd.ulEscape32 = (uint)Gdi32APICI.ATIPRIV_ESC.ATIPRIVESC_SETHIDEMODE;
 
-                cmd.InAndOut.ulSize = (uint)fucntionSize;
+                cmd.InAndOut.ulSize = (uint)functionSize;
                 // hidden selects the Hidden function value and false selects Show.
                 if (hidden)
                 {
@@ -704,7 +704,7 @@ namespace PRIRETIA.ACE.DEM.Graphics
                 {
                     cmd.InAndOut.ulFunction = Gdi32APICI.sulFunctionShow;
                 }
-                status = Gdi32APICI.ExtEscapeX(hDC, Gdi32APICI.DISPDIAG_ESCAPE, cmdSize, ref cmd, fucntionSize, ref cmd.InAndOut);
+                status = Gdi32APICI.ExtEscapeX(hDC, Gdi32APICI.DISPDIAG_ESCAPE, cmdSize, ref cmd, functionSize, ref cmd.InAndOut);
                 DeleteHDC(hDC);
             }
             else
@@ -1590,9 +1590,9 @@ namespace PRIRETIA.ACE.DEM.Graphics
                 cmd.cmd.ulSize = (uint)Marshal.SizeOf(cmd.cmd);
                 cmd.cmd.ulEscape32 = EscapeQuerySupported;
 
-                // This is the same value as EscapeCalStatus, so the driver is asked whether the
-                // CAL status escape is supported, not whether CAL is enabled.
-                cmd.ulSupported = 4194626;
+                // The driver is asked whether the CAL status escape is supported, not whether CAL
+                // is enabled.
+                cmd.ulSupported = EscapeCalStatus;
                 // The input size covers only the command header and this one field. The driver
                 // writes nothing back, so the output size is 0.
                 int cmdStructSize = Marshal.SizeOf(cmd.ulSupported) + (int)cmd.cmd.ulSize;
@@ -1658,8 +1658,8 @@ namespace PRIRETIA.ACE.DEM.Graphics
                 cmd.cmd.ulEscape32 = EscapeCalStatus;
 
                 cmd.InAndOut.ulSize = (uint)Marshal.SizeOf(cmd.InAndOut);
-                //Convert the unsigned bitfield value to signed and then set it.
-                cmd.InAndOut.ulNumSelectedTargets = enable ? unchecked((uint)-2147483647) : unchecked((uint)-2147483648);
+                // The top bit is set in both values; the low bit is 1 to enable and 0 to disable.
+                cmd.InAndOut.ulNumSelectedTargets = enable ? 0x80000001u : 0x80000000u;
 
                 // The input size is the header plus the payload, each taken from its own ulSize.
                 // The layout must keep the payload directly after the header for this sum to match
@@ -1757,7 +1757,7 @@ namespace PRIRETIA.ACE.DEM.Graphics
                 {
                     // A driver result of 0 means both devices are in one adapter. Any nonzero
                     // value means they are not. The result is read only when the escape succeeds.
-                    isInTheOneAdapter = resultData.ulData == 0 ? true : false;
+                    isInTheOneAdapter = resultData.ulData == 0;
                 }
 
                 DeleteHDC(hDC);
@@ -1805,16 +1805,16 @@ namespace PRIRETIA.ACE.DEM.Graphics
         {
             // Every '\0' in the string is dropped, not only the padding characters. This reverses
             // AddedSlashZeroToString for text that has no embedded nulls.
-            StringBuilder sb2 = new StringBuilder(registryValue.Length);
+            StringBuilder builder = new StringBuilder(registryValue.Length);
             for (int i = 0; i < registryValue.Length; i++)
             {
 
                 if (registryValue[i] != '\0')
                 {
-                    sb2.Append(registryValue[i]);
+                    builder.Append(registryValue[i]);
                 }
             }
-            registryValue = sb2.ToString();
+            registryValue = builder.ToString();
         }
 
         /// <summary>
@@ -1864,7 +1864,7 @@ namespace PRIRETIA.ACE.DEM.Graphics
                 cmd.InAndOut.sulVLDParticipants = new uint[16];
                 // The participant count is trusted as given. Copying stops at ulVLDParticipants,
                 // which must not exceed 16 or the length of the source array, or indexing throws.
-                for (int index = 0; index < (long)vldmodeset.ulVLDParticipants; index++)
+                for (int index = 0; index < vldmodeset.ulVLDParticipants; index++)
                 {
                     cmd.InAndOut.sulVLDParticipants[index] = vldmodeset.sulVLDParticipants[index];
                 }
@@ -1926,7 +1926,7 @@ namespace PRIRETIA.ACE.DEM.Graphics
                 cmd.cmd.ulEscape32 = EscapeQuerySupported;
                 // The escape being asked about goes in the payload. The query escape answers only
                 // through its status.
-                cmd.InAndOut = (uint)escapeID;
+                cmd.InAndOut = escapeID;
                 IntPtr tempNull = IntPtr.Zero;
 
                 status = Gdi32APICI.ExtEscapeX(hDC, Gdi32APICI.DISPDIAG_ESCAPE, cmdSize, ref cmd, retStructSize, ref tempNull);
@@ -1938,7 +1938,7 @@ namespace PRIRETIA.ACE.DEM.Graphics
             }
             // Only a status of 0 counts as supported, so a missing device context also reads as
             // unsupported.
-            return ((status != 0) ? false : true);
+            return status == 0;
 
         }
 
