@@ -2,8 +2,6 @@ using System;
 using System.Runtime.InteropServices;
 using System.Runtime.CompilerServices;
 
-using PRIRETIA.ACE.DEM.Graphics;
-
 namespace PRIRETIA.ACE.DEM.Graphics
 {
     internal abstract class Gdi32APILHCI : Gdi32APICI

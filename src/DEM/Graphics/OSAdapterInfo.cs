@@ -823,7 +823,7 @@ namespace PRIRETIA.ACE.DEM.Graphics
                      OsAdapterInfoData.UDID = AdapterInformation.UDID;
                      OsAdapterInfoData.DEMAdapterIndex = AdapterInformation.AdapterIndex;
                      // The native fields are ints where 1 means true; any other value means false.
-                     OsAdapterInfoData.Present = AdapterInformation.Present == 1 ? true : false;
+                     OsAdapterInfoData.Present = AdapterInformation.Present == 1;
                      // This stores the OS display index as the driver index.
                      OsAdapterInfoData.DriverIndex = AdapterInformation.OSDisplayIndex;         // os display index
                      // ADL-built entries all get OS video controller index 0.
@@ -833,7 +833,7 @@ namespace PRIRETIA.ACE.DEM.Graphics
                      OsAdapterInfoData.AdapterName = AdapterInformation.AdapterName;
                      OsAdapterInfoData.DispDeviceName = AdapterInformation.DisplayName;
                      OsAdapterInfoData.DeviceIDPathExt = AdapterInformation.DriverPathExt;
-                     OsAdapterInfoData.Exist = AdapterInformation.Exist == 1 ? true : false;
+                     OsAdapterInfoData.Exist = AdapterInformation.Exist == 1;
                      _OSAdapterInfoData.Add(OsAdapterInfoData);
 
                      PNPVideoCLSDataStruct PNPVideoCLS = new PNPVideoCLSDataStruct();

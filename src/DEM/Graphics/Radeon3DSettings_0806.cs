@@ -4,7 +4,6 @@ using System.Runtime.InteropServices;
 
 namespace PRIRETIA.ACE.DEM.Graphics
 {
-using System;
 	[System.CLSCompliantAttribute(true)]
 	public sealed class Radeon3DSettings_0806 : DemBase , IDEMRadeon3DSettings_0806
 	{
@@ -26,18 +25,18 @@ using System;
 
             try
             {
-                Gdi32APICI.CIDRIVERCAPS cIDriverCaps = new Gdi32APICI.CIDRIVERCAPS();
+                Gdi32APICI.CIDRIVERCAPS driverCaps = new Gdi32APICI.CIDRIVERCAPS();
                 // The driver reads ulSize to learn the structure layout, so it must hold the
                 // marshalled size.
-                cIDriverCaps.ulSize = (uint) Marshal.SizeOf(cIDriverCaps);
+                driverCaps.ulSize = (uint) Marshal.SizeOf(driverCaps);
 
-                result = DemCI.CIGetDriverCaps(demAdapterIndex, AdapterInformation.GetDeviceName(demAdapterIndex), ref cIDriverCaps);
+                result = DemCI.CIGetDriverCaps(demAdapterIndex, AdapterInformation.GetDeviceName(demAdapterIndex), ref driverCaps);
 
                 if (result == 0)
                 {
                     // Bit 64 of ulDriverCaps1 is the only capability bit read here; supported
                     // becomes true only when this bit is set.
-                    if ((cIDriverCaps.ulDriverCaps1 & 64u) > 0)
+                    if ((driverCaps.ulDriverCaps1 & 64u) > 0)
                     {
                         supported = true;
                     }
