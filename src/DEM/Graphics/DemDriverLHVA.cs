@@ -313,10 +313,10 @@ namespace PRIRETIA.ACE.DEM.Graphics
         #region IOCTRL to Driver commands
 
         /// <summary>
-        /// Builds the header and get command for a get escape; vAGetCommandNumber picks the
+        /// Builds the header and get command for a get escape; vaGetCommandNumber picks the
         /// component, and inputSize receives the byte count of header plus get command.
         /// </summary>
-        private void InitMMACEGetInfo(ref Gdi32APIVA.CWDDECMD_GETMMACEINFO inputCommand, int vAGetCommandNumber, int index, ref int inputSize)
+        private void InitMMACEGetInfo(ref Gdi32APIVA.CWDDECMD_GETMMACEINFO inputCommand, int vaGetCommandNumber, int index, ref int inputSize)
         {
             //Initialize the input buffers
             inputCommand.cmd = new Gdi32APIVA.CWDDECMD();
@@ -325,7 +325,7 @@ namespace PRIRETIA.ACE.DEM.Graphics
             //Initialize the command/address buffer
             InitcmdStruct(ref inputCommand.cmd, EscapeDxMMAdvancedGetCurrentSettings, index);
 
-            InitEscapeVAGetCommandStruct(ref inputCommand.VAGetCommand, (uint)vAGetCommandNumber);
+            InitEscapeVAGetCommandStruct(ref inputCommand.VAGetCommand, (uint)vaGetCommandNumber);
 
             // The header size counts the header plus the get command only, because a get request
             // carries no data items.
@@ -335,11 +335,11 @@ namespace PRIRETIA.ACE.DEM.Graphics
         }
 
         /// <summary>
-        /// Builds the header and set command for a set escape; vASetCommandNumber picks the
+        /// Builds the header and set command for a set escape; vaSetCommandNumber picks the
         /// component (0 picture adjustments, 2 deinterlacing, 7 video control data in the callers
         /// here) and inputSize receives the total byte count to send.
         /// </summary>
-        private void InitMMACESetInfo(ref Gdi32APIVA.CWDDECMD_SETMMACEDATA inputCommand, int vASetCommandNumber,
+        private void InitMMACESetInfo(ref Gdi32APIVA.CWDDECMD_SETMMACEDATA inputCommand, int vaSetCommandNumber,
                                       int oneItemDataSize, int noOfItems,
                                       bool letApplicationDecide, int index,
                                       ref int inputSize)
@@ -352,7 +352,7 @@ namespace PRIRETIA.ACE.DEM.Graphics
             InitcmdStruct(ref inputCommand.cmd, EscapeDxMMAdvancedSetCurrentSettings, index);
 
             //Initialize the locally defined MMACE structs
-            InitEscapeVASetCommandStruct(ref inputCommand.VASetCommand, (uint)vASetCommandNumber,
+            InitEscapeVASetCommandStruct(ref inputCommand.VASetCommand, (uint)vaSetCommandNumber,
                                           noOfItems, letApplicationDecide);
 
             // The size written into the header covers the header, the set command and noOfItems
@@ -377,34 +377,34 @@ namespace PRIRETIA.ACE.DEM.Graphics
             cmd.ulIndex = (uint)index;
         }
 
-        private void InitEscapeVAGetCommandStruct(ref Gdi32APIVA.GETMMACEINFO vAGetCommand, uint mMACECode)
+        private void InitEscapeVAGetCommandStruct(ref Gdi32APIVA.GETMMACEINFO vaGetCommand, uint mmaceCode)
         {
             //Initialize the struct to default values
-            vAGetCommand.ulSize = (uint)Marshal.SizeOf(vAGetCommand);
+            vaGetCommand.ulSize = (uint)Marshal.SizeOf(vaGetCommand);
             // A get request sends no items, so the count stays zero.
-            vAGetCommand.ulCount = 0;
-            vAGetCommand.mmaceFlag = (Gdi32APIVA.MMACECOMPONENT)mMACECode;
+            vaGetCommand.ulCount = 0;
+            vaGetCommand.mmaceFlag = (Gdi32APIVA.MMACECOMPONENT)mmaceCode;
             // The padding array is allocated on every call so the get command always marshals with
             // a five-element block.
-            vAGetCommand.ulPadding = new uint[5];
+            vaGetCommand.ulPadding = new uint[5];
         }
 
         /// <summary>
         /// Initializes the Set MMACE data variables which wraps ioctrl data structure
         /// </summary>
         /// <param name="letApplicationDecide">set true to restore application decides to use the data</param>
-        private void InitEscapeVASetCommandStruct(ref Gdi32APIVA.SETMMACEDATA vASetCommand, uint mMACECode, int noOfItems, bool letApplicationDecide)
+        private void InitEscapeVASetCommandStruct(ref Gdi32APIVA.SETMMACEDATA vaSetCommand, uint mmaceCode, int noOfItems, bool letApplicationDecide)
         {
             //Initialize struct to default values
-            vASetCommand.ulSize = (uint)Marshal.SizeOf(vASetCommand);
-            vASetCommand.ulCount = (uint)noOfItems;
-            vASetCommand.mmaceFlag = (Gdi32APIVA.MMACECOMPONENT)mMACECode;
+            vaSetCommand.ulSize = (uint)Marshal.SizeOf(vaSetCommand);
+            vaSetCommand.ulCount = (uint)noOfItems;
+            vaSetCommand.mmaceFlag = (Gdi32APIVA.MMACECOMPONENT)mmaceCode;
             // boEnable is the inverse of letApplicationDecide: passing true clears the flag so the
             // application decides, and passing false sets it so the given data is applied.
-            vASetCommand.boEnable = ((letApplicationDecide) ? false : true);
+            vaSetCommand.boEnable = !letApplicationDecide;
             // The padding array is allocated on every call so the set command always marshals with
             // a four-element block.
-            vASetCommand.ulPadding = new uint[4];
+            vaSetCommand.ulPadding = new uint[4];
         }
 
         private int GetVACallResult(int returnValue)

@@ -20,8 +20,8 @@ namespace PRIRETIA.ACE.DEM.Graphics
         {
             // Starts at -1 so a missing device context ends as -1 after result mapping.
             int returnValue = -1;
-            Int32 iEscape = 0;
-            Int32 inSize = 0;
+            Int32 inputSize = 0;
+            Int32 outputSize = 0;
 
             // A device context is created for each call and is deleted only when creation
             // succeeded.
@@ -30,13 +30,13 @@ namespace PRIRETIA.ACE.DEM.Graphics
             if (IntPtr.Zero != HDC)
             {
                 Gdi32APIVA.CWDDECMD_GETMMACEINFO vaInCommand = new Gdi32APIVA.CWDDECMD_GETMMACEINFO();
-                // Command 0 with index 0. iEscape receives the input size, which is the header
-                // plus the get-command block.
-                InitMMACEGetInfo(ref vaInCommand, 0, 0, ref iEscape);
+                // Command 0 with index 0. inputSize receives the header plus the get-command
+                // block.
+                InitMMACEGetInfo(ref vaInCommand, 0, 0, ref inputSize);
                 // The output size is the whole receiving structure, so the driver can fill every
                 // entry in it.
-                inSize = Marshal.SizeOf(adjustInfoAll);
-                returnValue = Gdi32APIVA.ExtEscapeX(HDC, 29446, iEscape, ref vaInCommand, inSize, ref adjustInfoAll);
+                outputSize = Marshal.SizeOf(adjustInfoAll);
+                returnValue = Gdi32APIVA.ExtEscapeX(HDC, 29446, inputSize, ref vaInCommand, outputSize, ref adjustInfoAll);
 
                 // The context is released before the result is mapped, so no path that reaches
                 // this line keeps it open.
@@ -56,8 +56,8 @@ namespace PRIRETIA.ACE.DEM.Graphics
         internal override int VASetAdjustData(int adapterIndex, string displayName, Gdi32APIVA.ADJUSTINPUTALL adjustDataInputAll, int noOfItems, bool letApplicationDecide)
         {
             int returnValue = -1;
-            Int32 iEscape = 0;
-            Int32 inSize = 0;
+            Int32 inputSize = 0;
+            Int32 outputSize = 0;
 
             IntPtr HDC = this.CreateHDC(displayName);
 
@@ -68,7 +68,7 @@ namespace PRIRETIA.ACE.DEM.Graphics
                 // The item size comes from the first item, so all items are assumed to share that
                 // layout. The size of the input is header + set block + item size × count. For
                 // example, items of 16 bytes with a count of 3 add 48 bytes.
-                this.InitMMACESetInfo(ref commonCommandStructure, 0, Marshal.SizeOf(adjustDataInputAll.AdjustInput1), noOfItems, letApplicationDecide, 0, ref iEscape);
+                this.InitMMACESetInfo(ref commonCommandStructure, 0, Marshal.SizeOf(adjustDataInputAll.AdjustInput1), noOfItems, letApplicationDecide, 0, ref inputSize);
 
                 // The header and set block are built in a separate common structure and then
                 // copied in, so each set call shares one initialiser.
@@ -80,7 +80,7 @@ namespace PRIRETIA.ACE.DEM.Graphics
                 // output size stays 0.
                 IntPtr tempBuffer = new IntPtr();
 
-                returnValue = Gdi32APIVA.ExtEscapeX(HDC, 29446, iEscape, ref vaInCommand, inSize, ref tempBuffer);
+                returnValue = Gdi32APIVA.ExtEscapeX(HDC, 29446, inputSize, ref vaInCommand, outputSize, ref tempBuffer);
 
                 this.DeleteHDC(HDC);
             }
@@ -93,8 +93,8 @@ namespace PRIRETIA.ACE.DEM.Graphics
         internal override int VAGetVideoAdjustInfo(int adapterIndex, string displayName, ref Gdi32APIVA.ADJUSTINFOALL_VIDEO adjustInfoAll)
         {
             int returnValue = -1;
-            Int32 iEscape = 0;
-            Int32 inSize = 0;
+            Int32 inputSize = 0;
+            Int32 outputSize = 0;
 
             IntPtr HDC = this.CreateHDC(displayName);
 
@@ -103,9 +103,9 @@ namespace PRIRETIA.ACE.DEM.Graphics
                 Gdi32APIVA.CWDDECMD_GETMMACEINFO vaInCommand = new Gdi32APIVA.CWDDECMD_GETMMACEINFO();
                 // Uses the same get command and index as VAGetAdjustInfo. Only the receiving
                 // structure differs.
-                InitMMACEGetInfo(ref vaInCommand, 0, 0, ref iEscape);
-                inSize = Marshal.SizeOf(adjustInfoAll);
-                returnValue = Gdi32APIVA.ExtEscapeX(HDC, 29446, iEscape, ref vaInCommand, inSize, ref adjustInfoAll);
+                InitMMACEGetInfo(ref vaInCommand, 0, 0, ref inputSize);
+                outputSize = Marshal.SizeOf(adjustInfoAll);
+                returnValue = Gdi32APIVA.ExtEscapeX(HDC, 29446, inputSize, ref vaInCommand, outputSize, ref adjustInfoAll);
 
                 this.DeleteHDC(HDC);
             }
@@ -118,8 +118,8 @@ namespace PRIRETIA.ACE.DEM.Graphics
         internal override int VASetVideoAdjustData(int adapterIndex, string displayName, Gdi32APIVA.ADJUSTINPUTALL_VIDEO adjustDataInputAll, int noOfItems, bool letApplicationDecide)
         {
             int returnValue = -1;
-            Int32 iEscape = 0;
-            Int32 inSize = 0;
+            Int32 inputSize = 0;
+            Int32 outputSize = 0;
 
             IntPtr HDC = this.CreateHDC(displayName);
 
@@ -129,7 +129,7 @@ namespace PRIRETIA.ACE.DEM.Graphics
                 Gdi32APIVA.CWDDECMD_SETMMACEDATA commonCommandStructure = new Gdi32APIVA.CWDDECMD_SETMMACEDATA();
                 // Built with the same command number as VASetAdjustData. The item size comes from
                 // the video item layout.
-                this.InitMMACESetInfo(ref commonCommandStructure, 0, Marshal.SizeOf(adjustDataInputAll.AdjustInput1), noOfItems, letApplicationDecide, 0, ref iEscape);
+                this.InitMMACESetInfo(ref commonCommandStructure, 0, Marshal.SizeOf(adjustDataInputAll.AdjustInput1), noOfItems, letApplicationDecide, 0, ref inputSize);
 
                 vaInCommand.cmd = commonCommandStructure.cmd;
                 vaInCommand.VASetCommand = commonCommandStructure.VASetCommand;
@@ -137,7 +137,7 @@ namespace PRIRETIA.ACE.DEM.Graphics
 
                 IntPtr tempBuffer = new IntPtr();
 
-                returnValue = Gdi32APIVA.ExtEscapeX(HDC, 29446, iEscape, ref vaInCommand, inSize, ref tempBuffer);
+                returnValue = Gdi32APIVA.ExtEscapeX(HDC, 29446, inputSize, ref vaInCommand, outputSize, ref tempBuffer);
 
                 this.DeleteHDC(HDC);
             }
@@ -150,8 +150,8 @@ namespace PRIRETIA.ACE.DEM.Graphics
         internal override int VAGetDeIntlacingInfo(int adapterIndex, string displayName, ref Gdi32APIVA.DEINTINFOALL deIntInfoAll)
         {
             int returnValue;
-            Int32 iEscape = 0;
-            Int32 inSize = 0;
+            Int32 inputSize = 0;
+            Int32 outputSize = 0;
 
             IntPtr HDC = this.CreateHDC(displayName);
 
@@ -159,9 +159,9 @@ namespace PRIRETIA.ACE.DEM.Graphics
             {
                 Gdi32APIVA.CWDDECMD_GETMMACEINFO vaInCommand = new Gdi32APIVA.CWDDECMD_GETMMACEINFO();
                 // Command 2 selects the deinterlacing component for the get.
-                InitMMACEGetInfo(ref vaInCommand, 2, 0, ref iEscape);
-                inSize = Marshal.SizeOf(deIntInfoAll);
-                returnValue = Gdi32APIVA.ExtEscapeX(HDC, 29446, iEscape, ref vaInCommand, inSize, ref deIntInfoAll);
+                InitMMACEGetInfo(ref vaInCommand, 2, 0, ref inputSize);
+                outputSize = Marshal.SizeOf(deIntInfoAll);
+                returnValue = Gdi32APIVA.ExtEscapeX(HDC, 29446, inputSize, ref vaInCommand, outputSize, ref deIntInfoAll);
 
                 this.DeleteHDC(HDC);
             }
@@ -174,8 +174,8 @@ namespace PRIRETIA.ACE.DEM.Graphics
         internal override int VASetDeIntLacingData(int adapterIndex, string displayName, Gdi32APIVA.DEINTINPUTALL deIntDataInputAll, int noOfItems, bool letApplicationDecide)
         {
             int returnValue;
-            Int32 iEscape = 0;
-            Int32 inSize = 0;
+            Int32 inputSize = 0;
+            Int32 outputSize = 0;
 
             IntPtr HDC = this.CreateHDC(displayName);
 
@@ -185,7 +185,7 @@ namespace PRIRETIA.ACE.DEM.Graphics
                 Gdi32APIVA.CWDDECMD_SETMMACEDATA commonCommandStructure = new Gdi32APIVA.CWDDECMD_SETMMACEDATA();
                 // Command 2 again, matching the deinterlacing get. The item size comes from
                 // DeIntInput1.
-                this.InitMMACESetInfo(ref commonCommandStructure, 2, Marshal.SizeOf(deIntDataInputAll.DeIntInput1), noOfItems, letApplicationDecide, 0, ref iEscape);
+                this.InitMMACESetInfo(ref commonCommandStructure, 2, Marshal.SizeOf(deIntDataInputAll.DeIntInput1), noOfItems, letApplicationDecide, 0, ref inputSize);
 
                 vaInCommand.cmd = commonCommandStructure.cmd;
                 vaInCommand.VASetCommand = commonCommandStructure.VASetCommand;
@@ -193,7 +193,7 @@ namespace PRIRETIA.ACE.DEM.Graphics
 
                 IntPtr tempBuffer = new IntPtr();
 
-                returnValue = Gdi32APIVA.ExtEscapeX(HDC, 29446, iEscape, ref vaInCommand, inSize, ref tempBuffer);
+                returnValue = Gdi32APIVA.ExtEscapeX(HDC, 29446, inputSize, ref vaInCommand, outputSize, ref tempBuffer);
 
                 this.DeleteHDC(HDC);
             }
@@ -206,8 +206,8 @@ namespace PRIRETIA.ACE.DEM.Graphics
         internal override int VASetVideoData(int adapterIndex, string displayName, Gdi32APIVA.VIDEO_CONTROL_DATA videoData)
         {
             int returnValue;
-            Int32 iEscape = 0;
-            Int32 inSize = 0;
+            Int32 inputSize = 0;
+            Int32 outputSize = 0;
 
             IntPtr HDC = this.CreateHDC(displayName);
 
@@ -217,14 +217,14 @@ namespace PRIRETIA.ACE.DEM.Graphics
                 Gdi32APIVA.CWDDECMD_SETMMACEDATA commonCommandStructure = new Gdi32APIVA.CWDDECMD_SETMMACEDATA();
                 // Command 7 with one item. letApplicationDecide is fixed to false, so boEnable is
                 // always true here.
-                this.InitMMACESetInfo(ref commonCommandStructure, 7, Marshal.SizeOf(videoData), 1, false, 0, ref iEscape);
+                this.InitMMACESetInfo(ref commonCommandStructure, 7, Marshal.SizeOf(videoData), 1, false, 0, ref inputSize);
                 vaInCommand.cmd = commonCommandStructure.cmd;
                 vaInCommand.VASetCommand = commonCommandStructure.VASetCommand;
                 vaInCommand.DataInput = videoData;
 
                 IntPtr tempBuffer = new IntPtr();
 
-                returnValue = Gdi32APIVA.ExtEscapeX(HDC, 29446, iEscape, ref vaInCommand, inSize, ref tempBuffer);
+                returnValue = Gdi32APIVA.ExtEscapeX(HDC, 29446, inputSize, ref vaInCommand, outputSize, ref tempBuffer);
 
                 this.DeleteHDC(HDC);
             }
@@ -237,8 +237,8 @@ namespace PRIRETIA.ACE.DEM.Graphics
         internal override int VAGetVideoCapability(int adapterIndex, string displayName, ref Gdi32APIVA.VIDEOCAPSDATA videoCapsData)
         {
             int returnValue = 0;
-            Int32 inSize = 0;
-            Int32 iEscape = 0;
+            Int32 outputSize = 0;
+            Int32 inputSize = 0;
 
             IntPtr HDC = this.CreateHDC(displayName);
 
@@ -250,10 +250,10 @@ namespace PRIRETIA.ACE.DEM.Graphics
                 vaInCommand.ulSize = (UInt32)Marshal.SizeOf(vaInCommand);
                 vaInCommand.ulEscape32 = 10485770u;
                 // The input is only the header, so the input size equals its own ulSize.
-                iEscape = (Int32)vaInCommand.ulSize;
-                inSize = Marshal.SizeOf(videoCapsData);
+                inputSize = (Int32)vaInCommand.ulSize;
+                outputSize = Marshal.SizeOf(videoCapsData);
 
-                returnValue = Gdi32APIVA.ExtEscapeX(HDC, 29446, iEscape, ref vaInCommand, inSize, ref videoCapsData);
+                returnValue = Gdi32APIVA.ExtEscapeX(HDC, 29446, inputSize, ref vaInCommand, outputSize, ref videoCapsData);
 
                 this.DeleteHDC(HDC);
             }
@@ -293,12 +293,12 @@ namespace PRIRETIA.ACE.DEM.Graphics
         /// Fills a get request. ulSize covers the header plus the get block, and the same value is
         /// returned through inputSize for the escape call.
         /// </summary>
-        private void InitMMACEGetInfo(ref Gdi32APIVA.CWDDECMD_GETMMACEINFO inputCommand, int vAGetCommandNumber, int index, ref Int32 inputSize)
+        private void InitMMACEGetInfo(ref Gdi32APIVA.CWDDECMD_GETMMACEINFO inputCommand, int vaGetCommandNumber, int index, ref Int32 inputSize)
         {
             inputCommand.cmd = new Gdi32APIVA.CWDDECMD();
             inputCommand.VAGetCommand = new Gdi32APIVA.GETMMACEINFO();
             this.InitcmdStruct(ref inputCommand.cmd, 10485764u, index);
-            this.InitEscapeVAGetCommandStruct(ref inputCommand.VAGetCommand, (UInt32)vAGetCommandNumber);
+            this.InitEscapeVAGetCommandStruct(ref inputCommand.VAGetCommand, (UInt32)vaGetCommandNumber);
             // ulSize is set after both parts are initialised, so it reflects their marshalled
             // sizes.
             inputCommand.cmd.ulSize = (UInt32)Marshal.SizeOf(inputCommand.cmd) + (UInt32)Marshal.SizeOf(inputCommand.VAGetCommand);
@@ -309,12 +309,12 @@ namespace PRIRETIA.ACE.DEM.Graphics
         /// Fills a set request. The total size counts the data items as well, and inputSize
         /// receives that total.
         /// </summary>
-        private void InitMMACESetInfo(ref Gdi32APIVA.CWDDECMD_SETMMACEDATA inputCommand, int vASetCommandNumber, int oneItemDataSize, int noOfItems, bool letApplicationDecide, int index, ref Int32 inputSize)
+        private void InitMMACESetInfo(ref Gdi32APIVA.CWDDECMD_SETMMACEDATA inputCommand, int vaSetCommandNumber, int oneItemDataSize, int noOfItems, bool letApplicationDecide, int index, ref Int32 inputSize)
         {
             inputCommand.cmd = new Gdi32APIVA.CWDDECMD();
             inputCommand.VASetCommand = new Gdi32APIVA.SETMMACEDATA();
             this.InitcmdStruct(ref inputCommand.cmd, 10485765u, index);
-            this.InitEscapeVASetCommandStruct(ref inputCommand.VASetCommand, (UInt32)vASetCommandNumber, noOfItems, letApplicationDecide);
+            this.InitEscapeVASetCommandStruct(ref inputCommand.VASetCommand, (UInt32)vaSetCommandNumber, noOfItems, letApplicationDecide);
             // With noOfItems 0, only the header and set block are counted.
             inputCommand.cmd.ulSize = (UInt32)Marshal.SizeOf(inputCommand.cmd) + (UInt32)Marshal.SizeOf(inputCommand.VASetCommand) + ((UInt32)oneItemDataSize * (UInt32)noOfItems);
             inputSize = (Int32)inputCommand.cmd.ulSize;
@@ -326,27 +326,27 @@ namespace PRIRETIA.ACE.DEM.Graphics
             cmd.ulIndex = (UInt32)index;
         }
 
-        private void InitEscapeVAGetCommandStruct(ref Gdi32APIVA.GETMMACEINFO vAGetCommand, UInt32 mMACECode)
+        private void InitEscapeVAGetCommandStruct(ref Gdi32APIVA.GETMMACEINFO vaGetCommand, UInt32 mmaceCode)
         {
-            vAGetCommand.ulSize = (UInt32)Marshal.SizeOf(vAGetCommand);
+            vaGetCommand.ulSize = (UInt32)Marshal.SizeOf(vaGetCommand);
             // The count is 0 for gets. The driver reports how many entries it filled.
-            vAGetCommand.ulCount = 0;
-            vAGetCommand.mmaceFlag = (Gdi32APIVA.MMACECOMPONENT)mMACECode;
+            vaGetCommand.ulCount = 0;
+            vaGetCommand.mmaceFlag = (Gdi32APIVA.MMACECOMPONENT)mmaceCode;
             // A new array of zeros is assigned before marshalling, so the padding is written as
             // zeros.
-            vAGetCommand.ulPadding = new UInt32[5];
+            vaGetCommand.ulPadding = new UInt32[5];
         }
 
-        private void InitEscapeVASetCommandStruct(ref Gdi32APIVA.SETMMACEDATA vASetCommand, UInt32 mMACECode, Int32 noOfItems, bool letApplicationDecide)
+        private void InitEscapeVASetCommandStruct(ref Gdi32APIVA.SETMMACEDATA vaSetCommand, UInt32 mmaceCode, Int32 noOfItems, bool letApplicationDecide)
         {
-            vASetCommand.ulSize = (UInt32)Marshal.SizeOf(vASetCommand);
-            vASetCommand.ulCount = (UInt32)noOfItems;
-            vASetCommand.mmaceFlag = (Gdi32APIVA.MMACECOMPONENT)mMACECode;
+            vaSetCommand.ulSize = (UInt32)Marshal.SizeOf(vaSetCommand);
+            vaSetCommand.ulCount = (UInt32)noOfItems;
+            vaSetCommand.mmaceFlag = (Gdi32APIVA.MMACECOMPONENT)mmaceCode;
             // boEnable is the inverse of letApplicationDecide. Passing true leaves the choice to
             // the application, and the driver receives false.
-            vASetCommand.boEnable = !letApplicationDecide;
+            vaSetCommand.boEnable = !letApplicationDecide;
             // The set block has one less padding word than the get block.
-            vASetCommand.ulPadding = new UInt32[4];
+            vaSetCommand.ulPadding = new UInt32[4];
         }
 
         //Maps the VA call success code 10485761 to 0; any other result is returned unchanged.
