@@ -547,14 +547,14 @@ namespace PRIRETIA.ACE.DEM.Graphics
       /// </summary>
       /// <param name="busNo">bus number</param>
       /// <param name="deviceID">device number</param>
-      /// <param name="funtionNo">function number</param>
+      /// <param name="functionNo">function number</param>
       /// <returns>adapter index</returns>
-      internal int GetAdapterIndexFromBDF(int busNo, int deviceID, int funtionNo)
+      internal int GetAdapterIndexFromBDF(int busNo, int deviceID, int functionNo)
       {
          BDFDataStruct BDFData;
          BDFData.BusNo = busNo;
          BDFData.DriverNo = deviceID;
-         BDFData.FunctionNo = funtionNo;
+         BDFData.FunctionNo = functionNo;
 
          return GetAdapterIndexFromBDF(BDFData);
       }
