@@ -9,9 +9,9 @@ namespace PRIRETIA.ACE.DEM.Graphics
     {
         internal static bool Enabled;
 
-        internal static void TraceCall(string displayName, uint escapeId, int inSize, int outSize, object input, BDFDataStruct bdf, bool useBDF)
+        internal static void TraceCall(string displayName, uint escapeID, int inSize, int outSize, object input, BDFDataStruct bdf, bool useBDF)
         {
-            Trace.WriteLine(string.Format("DEM call {0} escape 0x{1:X} in {2} out {3} {4}{5}", displayName, escapeId, inSize, outSize, input,
+            Trace.WriteLine(string.Format("DEM call {0} escape 0x{1:X} in {2} out {3} {4}{5}", displayName, escapeID, inSize, outSize, input,
                 useBDF ? string.Format(" at {0}:{1}:{2}", bdf.BusNo, bdf.DriverNo, bdf.FunctionNo) : string.Empty));
         }
 
